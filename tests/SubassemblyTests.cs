@@ -8,15 +8,17 @@ public class SubassemblyTests {
     static readonly string HostBuild = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/Host/bin",
         new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name, "net48"));
 
-    // Copies the host stand-in's build into a fresh folder, lets the test shape it, and runs mono Host.exe there.
-    static (string Out, string Err, int Code) Run(string dir, Action? shape = null) {
-        if (!Directory.Exists(dir)) {
-            Directory.CreateDirectory(dir);
-            foreach (string file in new[] { "Host.exe", "RStO12_Tafel_1_Zeile_3_V2020_1.dll", Template }) {
-                File.Copy(Path.Combine(HostBuild, file), Path.Combine(dir, file));
-            }
+    // A fresh folder holding the host stand-in's build: Host.exe, the library and the template.
+    static string NewHost() {
+        string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+        foreach (string file in new[] { "Host.exe", "RStO12_Tafel_1_Zeile_3_V2020_1.dll", Template }) {
+            File.Copy(Path.Combine(HostBuild, file), Path.Combine(dir, file));
         }
-        shape?.Invoke();
+        return dir;
+    }
+
+    // Runs mono Host.exe in the folder, as a user starts the program.
+    static (string Out, string Err, int Code) Run(string dir) {
         var start = new ProcessStartInfo("mono", "Host.exe") { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true };
         using Process process = Process.Start(start)!;
         Task<string> err = process.StandardError.ReadToEndAsync();
@@ -25,11 +27,9 @@ public class SubassemblyTests {
         return (output, err.Result, process.ExitCode);
     }
 
-    static string NewDir() => Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-
     [Fact]
     public void FirstUseCompilesHelperAndForwardsAllFourCalls() {
-        string dir = NewDir();
+        string dir = NewHost();
         var run = Run(dir);
         Assert.Equal(0, run.Code);
         Assert.Equal("GetLogicalNames" + Values + "GetInputParameters" + Values + "GetOutputParameters" + Values + "Draw" + Values, run.Out);
@@ -38,31 +38,32 @@ public class SubassemblyTests {
 
     [Fact]
     public void CurrentHelperIsReusedAndNewerTemplateRebuildsIt() {
-        string dir = NewDir(), helper = Path.Combine(dir, Helper), template = Path.Combine(dir, Template);
+        string dir = NewHost(), helper = Path.Combine(dir, Helper), template = Path.Combine(dir, Template);
         Run(dir);
         DateTime built = File.GetLastWriteTimeUtc(helper);
         Assert.Equal(0, Run(dir).Code);
         Assert.Equal(built, File.GetLastWriteTimeUtc(helper));
 
-        var run = Run(dir, () => {
-            File.WriteAllText(template, File.ReadAllText(template).Replace("(call + \" ", "(\"changed \" + call + \" "));
-            File.SetLastWriteTimeUtc(template, built.AddMinutes(1));
-        });
+        File.WriteAllText(template, File.ReadAllText(template).Replace("(call + \" ", "(\"changed \" + call + \" "));
+        File.SetLastWriteTimeUtc(template, built.AddMinutes(1));
+        var run = Run(dir);
         Assert.NotEqual(built, File.GetLastWriteTimeUtc(helper));
         Assert.StartsWith("changed GetLogicalNames" + Values, run.Out);
     }
 
     [Fact]
     public void MissingTemplateFailsTheCallsOrTheFirstUse() {
-        string dir = NewDir();
+        string dir = NewHost();
         Run(dir);
-        var run = Run(dir, () => File.Delete(Path.Combine(dir, Template)));
+        File.Delete(Path.Combine(dir, Template));
+        var run = Run(dir);
         Assert.NotEqual(0, run.Code);
         Assert.Contains("NullReferenceException", run.Err);
         Assert.True(File.Exists(Path.Combine(dir, Helper)));
 
-        dir = NewDir();
-        run = Run(dir, () => File.Delete(Path.Combine(dir, Template)));
+        dir = NewHost();
+        File.Delete(Path.Combine(dir, Template));
+        run = Run(dir);
         Assert.NotEqual(0, run.Code);
         Assert.Contains("TypeInitializationException", run.Err);
         Assert.Contains(Template, run.Err);
@@ -70,12 +71,11 @@ public class SubassemblyTests {
 
     [Fact]
     public void TemplateThatDoesNotCompileFailsAndLeavesNoHelper() {
-        string dir = NewDir(), template = Path.Combine(dir, Template);
+        string dir = NewHost(), template = Path.Combine(dir, Template);
         Run(dir);
-        var run = Run(dir, () => {
-            File.WriteAllText(template, "not C#");
-            File.SetLastWriteTimeUtc(template, DateTime.UtcNow.AddMinutes(1));
-        });
+        File.WriteAllText(template, "not C#");
+        File.SetLastWriteTimeUtc(template, DateTime.UtcNow.AddMinutes(1));
+        var run = Run(dir);
         Assert.NotEqual(0, run.Code);
         Assert.Contains("Failed to compile assembly from source!", run.Err);
         Assert.Contains("error CS", run.Err);
