@@ -82,6 +82,7 @@ namespace Subassembly {
                 _GetOutputParametersMethod = proxyType.GetMethod("GetOutputParameters");
                 _subassemblyProxy = Activator.CreateInstance(proxyType);
             } catch (Exception) {
+                throw;
             }
         }
 
