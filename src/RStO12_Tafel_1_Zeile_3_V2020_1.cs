@@ -56,10 +56,7 @@ namespace Subassembly {
                 string sourceCodes = template.Replace("%SubassemblyClassName_Proxy%", "RStO12_Tafel_1_Zeile_3_V2020_1");
                 sourceCodes = sourceCodes.Replace("%XamlFileName_Proxy%", "bfc1db2d0d5d4507ae202d09d1112bff");
                 sourceCodes = sourceCodes.Replace("%Version_Proxy%", "13.0.1361.0");
-                string windowsFormsAssembly = "System.Windows.Forms.dll";
-                string csharpAssembly = "Microsoft.CSharp.dll";
-                string systemAssembly = "System.dll";
-                string[] assembliesReferenced = new string[] { windowsFormsAssembly, csharpAssembly, systemAssembly };
+                string[] assembliesReferenced = new string[] { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
                 if (File.Exists(proxyDllFile)) {
                     // The stale helper is deleted before compiling, so a failed compile leaves no
                     // file and the next load retries the compile.
