@@ -84,8 +84,7 @@ namespace Subassembly {
         }
 
         private static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath) {
-            // The true argument makes the compiler output and its errors only in memory; only the
-            // DLL path is written.
+            // The true argument asks for debug information, which is written beside the DLL.
             CompilerParameters parameters = new CompilerParameters(assembliesReferenced, outputDLLPath, true);
             parameters.GenerateExecutable = false;
             using (CSharpCodeProvider provider = new CSharpCodeProvider()) {
